@@ -1,0 +1,22 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using SampleWebApp.Common;
+
+namespace SampleWebApp
+{
+    public partial class _Default : System.Web.UI.Page
+    {
+        /// <summary>
+        /// Empty handler; the page has no load-time logic.
+        /// </summary>
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SampleWebApp
+{
+    public partial class errorpg
+    {
+        protected global::System.Web.UI.WebControls.Label lblError;
+    }
+}
