@@ -5,8 +5,6 @@ using System.Web;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using SampleWebApp.Common;
-using SampleWebApp.Configuration;
-using SampleWebApp.Exceptions;
 using System.Xml.XPath;
 using System.Xml.Xsl;
 using System.Drawing.Imaging;
