@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" CodeBehind="CurrMapImg.aspx.cs" Inherits="SampleWebApp.CurrMapImg" %>
