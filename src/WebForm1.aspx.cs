@@ -39,7 +39,7 @@ namespace SampleWebApp
 
 
             //Level Of Detail is Village
-            ShapeFileFeatureLayer villageLayer = new ShapeFileFeatureLayer(Server.MapPath("~\\App_Data\\PURANDAR.shp"));
+            ShapeFileFeatureLayer villageLayer = new ShapeFileFeatureLayer(Server.MapPath("~/App_Data/PURANDAR.shp"));
             villageLayer.ZoomLevelSet.ZoomLevel01.DefaultAreaStyle = ThinkGeo.MapSuite.Core.AreaStyles.CreateSimpleAreaStyle(GeoColor.StandardColors.Transparent, GeoColor.StandardColors.OrangeRed, 2);
             villageLayer.ZoomLevelSet.ZoomLevel01.DefaultTextStyle = ThinkGeo.MapSuite.Core.TextStyles.CreateSimpleTextStyle("Village_Na", "Arial", 8, DrawingFontStyles.Italic, GeoColor.StandardColors.Magenta, 0, 0);
             villageLayer.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
@@ -50,7 +50,7 @@ namespace SampleWebApp
 
 
             //Mid Level of Detail is Gut Numbers
-            ShapeFileFeatureLayer gutLayer = new ShapeFileFeatureLayer(Server.MapPath("~\\App_Data\\ALL.shp"));
+            ShapeFileFeatureLayer gutLayer = new ShapeFileFeatureLayer(Server.MapPath("~/App_Data/ALL.shp"));
             AreaStyle areaStyleOutline1 = ThinkGeo.MapSuite.Core.AreaStyles.CreateSimpleAreaStyle(GeoColor.SimpleColors.Transparent, GeoColor.StandardColors.DarkGray);
             gutLayer.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(areaStyleOutline1);
             TextStyle textStyle = TextStyles.CreateSimpleTextStyle("Gut_Number", "Arial", 8, DrawingFontStyles.Bold, GeoColor.StandardColors.Black, 0, 0);
