@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Drawing;
 using SampleWebApp.Common;
 using Xunit;
@@ -68,10 +69,8 @@ namespace SampleWebApp.Tests
                 }
                 Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(2, 2).ToArgb());
 
-                using (Bitmap same = GraphicsHandler.FloodFill(bitmap, Color.White, new Point(2, 2)))
-                {
-                    Assert.Equal(Color.White.ToArgb(), same.GetPixel(2, 2).ToArgb());
-                }
+                // Without its early return, a fill with the seed's own colour would never end.
+                Assert.True(Task.Run(() => GraphicsHandler.FloodFill(bitmap, Color.White, new Point(2, 2)).Dispose()).Wait(10000));
             }
         }
     }
