@@ -338,14 +338,18 @@ namespace ThinkGeo.MapSuite.Core
                 return;
             }
             _features = new Collection<Feature>();
+            ICoordinateSequenceFilter toExternalProjection = Projection == null ? null : Projection.CreateToExternalFilter();
             int recordNumber = 0;
             foreach (NetTopologySuite.Features.Feature record in Shapefile.ReadAllFeatures(ShapePathFileName))
             {
                 recordNumber++;
                 Dictionary<string, string> columnValues = record.Attributes.GetNames().ToDictionary(
                     name => name, name => Convert.ToString(record.Attributes[name], CultureInfo.InvariantCulture).Trim());
-                Geometry geometry = Projection == null ? record.Geometry : Projection.ConvertToExternalProjection(record.Geometry);
-                _features.Add(new Feature(recordNumber.ToString(CultureInfo.InvariantCulture), geometry, columnValues));
+                if (toExternalProjection != null)
+                {
+                    record.Geometry.Apply(toExternalProjection);
+                }
+                _features.Add(new Feature(recordNumber.ToString(CultureInfo.InvariantCulture), record.Geometry, columnValues));
             }
         }
 
@@ -449,14 +453,12 @@ namespace ThinkGeo.MapSuite.Core
             return "+proj=merc +a=6378137 +b=6378137 +lat_ts=0.0 +lon_0=0.0 +x_0=0.0 +y_0=0 +k=1.0 +units=m +nadgrids=@null +no_defs";
         }
 
-        public Geometry ConvertToExternalProjection(Geometry geometry)
+        /// <summary>A filter that moves a geometry's coordinates from the internal to the external projection.</summary>
+        internal ICoordinateSequenceFilter CreateToExternalFilter()
         {
             ICoordinateTransformation transformation = new CoordinateTransformationFactory().CreateFromCoordinateSystems(
                 ToCoordinateSystem(InternalProjectionParametersString), ToCoordinateSystem(ExternalProjectionParametersString));
-            Geometry result = geometry.Copy();
-            result.Apply(new TransformFilter(transformation.MathTransform));
-            result.GeometryChanged();
-            return result;
+            return new TransformFilter(transformation.MathTransform);
         }
 
         private static CoordinateSystem ToCoordinateSystem(string parameters)
