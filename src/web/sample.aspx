@@ -20,6 +20,7 @@
         <asp:ListBox ID="SubIndicLbx" runat="server" AutoPostBack="true" OnSelectedIndexChanged="SubIndicLbx_SelectedIndexChanged">
             <asp:ListItem Value="3">Sub indicator 3</asp:ListItem>
             <asp:ListItem Value="4">Sub indicator 4</asp:ListItem>
+            <asp:ListItem Value="5">Sub indicator 5</asp:ListItem>
         </asp:ListBox>
 
         <asp:Label ID="lblMandC" runat="server" Text="Map and table" />

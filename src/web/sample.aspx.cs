@@ -59,17 +59,16 @@ namespace SampleWebApp.web
 
 
 		/// <summary>
-		/// This runs before the change handlers, so the sub factor set in
-		/// SubIndicLbx_SelectedIndexChanged replaces the one from the index mapping for the rest of
-		/// the request.
+		/// This runs before the change handlers and loads all the data, so the sub factor comes from
+		/// the selection here; the one set in SubIndicLbx_SelectedIndexChanged is not used.
 		/// </summary>
 		protected void Page_Load(object sender, System.EventArgs e)
 		{
 			_iMainFactor = int.Parse(MainIndicDDL.Text);
 
 			// With nothing selected, the first entry is selected so the list and the factor stay
-			// in step. Index 0 maps to sub factor 3 and index 1 to 4. Any other index leaves the
-			// factor at its default of zero.
+			// in step. Index 0 maps to sub factor 3 and index 1 to 4. Any other index takes the
+			// selected value.
 			if(SubIndicLbx.SelectedIndex == -1)
 			{
 				SubIndicLbx.SelectedIndex = 0;
@@ -82,6 +81,10 @@ namespace SampleWebApp.web
 			else if(SubIndicLbx.SelectedIndex == 1)
 			{
 				_iSubFactor = 4;
+			}
+			else
+			{
+				_iSubFactor = int.Parse(SubIndicLbx.SelectedValue);
 			}
 
 			_iReportYear 		= int.Parse(IndicatorYearDDL.Text);

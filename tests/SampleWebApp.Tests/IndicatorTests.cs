@@ -33,21 +33,35 @@ namespace SampleWebApp.Tests
         }
 
         [Fact]
+        public void IndicatorPagePostedBackWithTheThirdSubIndicatorShowsItsData()
+        {
+            HttpResponseMessage response = PostBack("2006", "5");
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            string html = response.Content.ReadAsStringAsync().Result;
+            Assert.Contains("SFID=5&amp;", html);
+        }
+
+        [Fact]
         public void IndicatorPagePostedBackWithNoRowsSendsTheUserToTheErrorPage()
+        {
+            HttpResponseMessage response = PostBack("2007", "4");
+            Assert.Equal(HttpStatusCode.Found, response.StatusCode);
+            Assert.Equal("/errorpg.aspx?ErrorText=DataHandler::SelectOverallMax::Error occured.",
+                WebUtility.UrlDecode(response.Headers.Location.OriginalString));
+        }
+
+        private static HttpResponseMessage PostBack(string year, string subFactor)
         {
             string html = SiteTests.Get("web/sample.aspx");
             var form = new[] { "__VIEWSTATE", "__EVENTVALIDATION" }
                 .ToDictionary(name => name, name => WebUtility.HtmlDecode(Regex.Match(html, "id=\"" + name + "\" value=\"([^\"]*)\"").Groups[1].Value));
             form["__EVENTTARGET"] = "SubIndicLbx";
-            form["IndicatorYearDDL"] = "2007";
+            form["IndicatorYearDDL"] = year;
             form["MainIndicDDL"] = "1";
-            form["SubIndicLbx"] = "4";
+            form["SubIndicLbx"] = subFactor;
             using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = SiteTests.Client.BaseAddress })
             {
-                HttpResponseMessage response = client.PostAsync("web/sample.aspx", new FormUrlEncodedContent(form)).Result;
-                Assert.Equal(HttpStatusCode.Found, response.StatusCode);
-                Assert.Equal("/errorpg.aspx?ErrorText=DataHandler::SelectOverallMax::Error occured.",
-                    WebUtility.UrlDecode(response.Headers.Location.OriginalString));
+                return client.PostAsync("web/sample.aspx", new FormUrlEncodedContent(form)).Result;
             }
         }
 
