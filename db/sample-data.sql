@@ -1,5 +1,6 @@
 -- Sample data. With 2006, factor 1 and sub factor 3 the bands are low 2, medium 6, high 10 and the
--- overall maximum 14 (location 33's values count too; its 0 does not count for the minimum).
+-- overall maximum 14 (location 33's values count too; its 0 does not count for the minimum). Sub factor 5's
+-- maximum, 7.125, shows as 7.12 in the legend.
 INSERT INTO SubLocations (MLocationID, SLocationID, SLocationEngName) VALUES
     (32, 1, 'Northfield'), (32, 2, 'Eastbrook'), (32, 3, 'Southgate'), (32, 4, 'Westmoor'),
     (33, 1, 'Hillside'), (33, 2, 'Riverside');

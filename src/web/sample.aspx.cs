@@ -199,11 +199,9 @@ namespace SampleWebApp.web
 			for(int iii=0; iii<iRows; iii++)
 			{
 				double dValue = System.Math.Round(System.Convert.ToDouble( myDataTable.Rows[iii][1]), 3);
-				// The legend text is the page-wide match for "equals the overall maximum", so this
-				// check needs the labels already set in Page_Load. Values are rounded to three
-				// places to compare against that text, and a two-decimal label will only match a
-				// value that rounds the same way.
-				if(System.Convert.ToDouble(lblRg12.Text)== dValue)
+				// Values are rounded to three places, as the overall maximum is, so the row that
+				// holds the maximum matches it even where the legend shows two decimals.
+				if(_dOverallMax == dValue)
 				{
 					MapDataDG.Items[iii].Cells[0].ApplyStyle(tmpStyle12);
 					MapDataDG.Items[iii].Cells[1].ApplyStyle(tmpStyle12);

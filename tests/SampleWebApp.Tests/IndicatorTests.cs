@@ -33,12 +33,15 @@ namespace SampleWebApp.Tests
         }
 
         [Fact]
-        public void IndicatorPagePostedBackWithTheThirdSubIndicatorShowsItsData()
+        public void IndicatorPagePostedBackWithTheThirdSubIndicatorShowsItsDataAndMarksItsMaximum()
         {
             HttpResponseMessage response = PostBack("2006", "5");
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             string html = response.Content.ReadAsStringAsync().Result;
             Assert.Contains("SFID=5&amp;", html);
+            // The legend shows the maximum, 7.125, as 7.12; its row is still marked as the maximum.
+            Assert.Contains("id=\"lblRg12\">7.12<", html);
+            Assert.Contains("<td style=\"background-color:#828C8C;color:#FFFF00;\">Westmoor</td>", html);
         }
 
         [Fact]
