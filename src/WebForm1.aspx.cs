@@ -170,7 +170,7 @@ namespace SampleWebApp
 
                 if (results != null)
                 {
-                    featureIDs.Add(results[0]);
+                    featureIDs.Add(results.First(result => result.ColumnValues["Village_Na"] == "Gurholi"));
                 }
             }
             e.FeaturesToDraw.Clear();

@@ -39,8 +39,9 @@ namespace SampleWebApp.Tests
         public void LandMapDrawsGurholiGutsHighlightsItsForestAndGovernmentGutsAndFitsTheirExtent()
         {
             string html = Get("WebForm1.aspx");
-            Assert.Equal(new[] { "101", "102", "103" }, Features(html, "ShapeLayer"));
-            Assert.Equal(new[] { "101", "102" }, Features(html, "HighlightLayer"));
+            // Saswad has a gut 101 too, as record 1; Gurholi's guts are records 3 to 5.
+            Assert.Equal(new[] { "3:101", "4:102", "5:103" }, Features(html, "ShapeLayer"));
+            Assert.Equal(new[] { "3:101", "4:102" }, Features(html, "HighlightLayer"));
 
             // Guts 101 and 102 span eastings 400000 to 404000 and northings 2020000 to 2022000 in UTM 43N.
             double[] extent = Regex.Match(html, "class=\"extent\">([^<]*)<").Groups[1].Value.Split(',')
@@ -55,7 +56,7 @@ namespace SampleWebApp.Tests
         private static string[] Features(string html, string layer)
         {
             string drawn = Regex.Match(html, "data-layer=\"" + layer + "\">(.*?)</div>").Groups[1].Value;
-            return Regex.Matches(drawn, "class=\"feature\" data-id=\"\\d+\">([^<]*)<").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+            return Regex.Matches(drawn, "class=\"feature\" data-id=\"(\\d+)\">([^<]*)<").Cast<Match>().Select(m => m.Groups[1].Value + ":" + m.Groups[2].Value).ToArray();
         }
     }
 }
