@@ -135,6 +135,7 @@ namespace SampleWebApp
                         }
                     }
                 gutLayer.Close();
+                queryResultLayer.Close();
 
                 ValueStyle landUseStyle = new ValueStyle();
                 landUseStyle.ColumnName = "GovtLand_G";
