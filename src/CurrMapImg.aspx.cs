@@ -39,6 +39,7 @@ namespace SampleWebApp
                 // depends on the size.
                 mainLocationFileName = @"MapImgs\Maps400\" + iMainLocation + ".bmp";
                 Bitmap bmp = (Bitmap)System.Drawing.Image.FromFile(Server.MapPath(mainLocationFileName));
+                Bitmap loadedBmp = bmp;
                 
                 using (Graphics g = Graphics.FromImage(bmp))
                 {
@@ -88,11 +89,20 @@ namespace SampleWebApp
 
                                 int pntX = (int)geomsFactorsDataTable.Rows[i]["GeomX"];
                                 int pntY = (int)geomsFactorsDataTable.Rows[i]["GeomY"];
-                                // Each fill returns a new bitmap; the previous one is not disposed
-                                // here.
-                                bmp = GraphicsHandler.FloodFill(bmp, ratioColor, new System.Drawing.Point(pntX, pntY));
+                                // Each fill returns a new bitmap, so the copy it was made from is
+                                // disposed; the loaded bitmap waits until g is done with it.
+                                Bitmap filledBmp = GraphicsHandler.FloodFill(bmp, ratioColor, new System.Drawing.Point(pntX, pntY));
+                                if (bmp != loadedBmp)
+                                {
+                                    bmp.Dispose();
+                                }
+                                bmp = filledBmp;
                             }
                     }
+                }
+                if (bmp != loadedBmp)
+                {
+                    loadedBmp.Dispose();
                 }
                 Response.ContentType = "image/jpeg";
                 bmp.Save(Response.OutputStream, ImageFormat.Jpeg);
