@@ -38,16 +38,13 @@ namespace SampleWebApp.Common
             }
             set
             {
+                // A comparison with SqlInt32.Null gives SqlBoolean.Null, which the if treats
+                // as false, so a null value is stored without raising an error.
+                if (value <= 0)
                 {
-                    SqlInt32 intvalue = value;
-                    // A comparison with SqlInt32.Null gives SqlBoolean.Null, which the if treats
-                    // as false, so a null value is stored without raising an error.
-                    if (intvalue <= 0)
-                    {
-                        throw new System.ArgumentOutOfRangeException("MainFactor", "can't be <= 0");
-                    }
-                    _iMainFactor = value;
+                    throw new System.ArgumentOutOfRangeException("MainFactor", "can't be <= 0");
                 }
+                _iMainFactor = value;
             }
         }
 
@@ -59,14 +56,11 @@ namespace SampleWebApp.Common
             }
             set
             {
+                if (value <= 0)
                 {
-                    SqlInt32 intvalue = value;
-                    if (intvalue <= 0)
-                    {
-                        throw new System.ArgumentOutOfRangeException("SubFactor", "can't be <= 0");
-                    }
-                    _iSubFactor = value;
+                    throw new System.ArgumentOutOfRangeException("SubFactor", "can't be <= 0");
                 }
+                _iSubFactor = value;
             }
         }
 
@@ -78,14 +72,11 @@ namespace SampleWebApp.Common
             }
             set
             {
+                if (value <= 0)
                 {
-                    SqlInt32 intvalue = value;
-                    if (intvalue <= 0)
-                    {
-                        throw new System.ArgumentOutOfRangeException("MainLocation", "can't be <= 0");
-                    }
-                    _iMainLocation = value;
+                    throw new System.ArgumentOutOfRangeException("MainLocation", "can't be <= 0");
                 }
+                _iMainLocation = value;
             }
         }
 
@@ -97,14 +88,11 @@ namespace SampleWebApp.Common
             }
             set
             {
+                if (value <= 0)
                 {
-                    SqlInt32 intvalue = value;
-                    if (intvalue <= 0)
-                    {
-                        throw new System.ArgumentOutOfRangeException("ReportYear", "can't be <= 0");
-                    }
-                    _iReportYear = value;
+                    throw new System.ArgumentOutOfRangeException("ReportYear", "can't be <= 0");
                 }
+                _iReportYear = value;
             }
         }
 
@@ -116,14 +104,11 @@ namespace SampleWebApp.Common
             }
             set
             {
+                if (value <= 0)
                 {
-                    SqlInt32 intvalue = value;
-                    if (intvalue <= 0)
-                    {
-                        throw new System.ArgumentOutOfRangeException("DataLevelID", "can't be <= 0");
-                    }
-                    _iDataLevelId = value;
+                    throw new System.ArgumentOutOfRangeException("DataLevelID", "can't be <= 0");
                 }
+                _iDataLevelId = value;
             }
         }
 
@@ -135,14 +120,11 @@ namespace SampleWebApp.Common
             }
             set
             {
+                if (value <= 0)
                 {
-                    SqlInt32 intvalue = value;
-                    if (intvalue <= 0)
-                    {
-                        throw new System.ArgumentOutOfRangeException("MapSize", "can't be <= 0");
-                    }
-                    _iMapSize = value;
+                    throw new System.ArgumentOutOfRangeException("MapSize", "can't be <= 0");
                 }
+                _iMapSize = value;
             }
         }
         /** end of properties **/
