@@ -32,8 +32,6 @@ namespace SampleWebApp.Common
             while (stack.Count > 0)
             {
                 System.Drawing.Point point = (System.Drawing.Point)stack.Pop();
-                int x = point.X;
-                int y = point.Y;
 
                 bmpResult.SetPixel(point.X, point.Y, clr);
 
