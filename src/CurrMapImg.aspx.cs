@@ -122,16 +122,17 @@ namespace SampleWebApp
 
         protected void Page_Load(object sender, EventArgs e)
         {
-// A missing key gives null, which Convert turns into 0. The DataHandler setters then throw, and
-// the fallback image is shown. Input that is not a number throws here, before any drawing begins.
-_iMainFactor = Convert.ToInt32(Request.QueryString.Get("MFID"));
-_iSubFactor = Convert.ToInt32(Request.QueryString.Get("SFID"));
-_iMainLocation = Convert.ToInt32(Request.QueryString.Get("MLID"));
-_iReportYear = Convert.ToInt32(Request.QueryString.Get("REPY"));
-_iMapSize = Convert.ToInt32(Request.QueryString.Get("MPSZ"));
-_dMax = Convert.ToDouble(Request.QueryString.Get("MXVL"));
-_dMed = Convert.ToDouble(Request.QueryString.Get("MDVL"));
-_dMin = Convert.ToDouble(Request.QueryString.Get("MNVL"));
+            // A missing key gives null, which Convert turns into 0. The DataHandler setters then
+            // throw, and the fallback image is shown. Input that is not a number throws here,
+            // before any drawing begins.
+            _iMainFactor = Convert.ToInt32(Request.QueryString.Get("MFID"));
+            _iSubFactor = Convert.ToInt32(Request.QueryString.Get("SFID"));
+            _iMainLocation = Convert.ToInt32(Request.QueryString.Get("MLID"));
+            _iReportYear = Convert.ToInt32(Request.QueryString.Get("REPY"));
+            _iMapSize = Convert.ToInt32(Request.QueryString.Get("MPSZ"));
+            _dMax = Convert.ToDouble(Request.QueryString.Get("MXVL"));
+            _dMed = Convert.ToDouble(Request.QueryString.Get("MDVL"));
+            _dMin = Convert.ToDouble(Request.QueryString.Get("MNVL"));
             // Draw the Map
             DrawCurrentMap(_iMainFactor, _iSubFactor, _iMainLocation, _iReportYear, _iMapSize, _dMax, _dMed, _dMin);
         }
