@@ -125,13 +125,13 @@ namespace SampleWebApp
 
                 gutLayer.FeatureSource.Open();
 
-                Collection<Feature> featureIDs = gutLayer.QueryTools.GetAllFeatures(ReturningColumnsType.AllColumns);
+                Collection<Feature> features = gutLayer.QueryTools.GetAllFeatures(ReturningColumnsType.AllColumns);
                 queryResultLayer.InternalFeatures.Clear();
-                for (int i = 0; i < featureIDs.Count; i++)
+                for (int i = 0; i < features.Count; i++)
                     {  
-                        if (featureIDs[i].ColumnValues["Village_Na"] == "Gurholi" && (featureIDs[i].ColumnValues["GovtLand_G"] == "Forest" || featureIDs[i].ColumnValues["GovtLand_G"] == "Government"))
+                        if (features[i].ColumnValues["Village_Na"] == "Gurholi" && (features[i].ColumnValues["GovtLand_G"] == "Forest" || features[i].ColumnValues["GovtLand_G"] == "Government"))
                         {
-                            queryResultLayer.InternalFeatures.Add(featureIDs[i].Id, featureIDs[i]);
+                            queryResultLayer.InternalFeatures.Add(features[i].Id, features[i]);
                         }
                     }
                 gutLayer.Close();
@@ -162,7 +162,7 @@ namespace SampleWebApp
 
         private void shapeFileLayer_DrawingFeatures(object sender, DrawingFeaturesEventArgs e)
         {
-            Collection<Feature> featureIDs = new Collection<Feature>();
+            Collection<Feature> features = new Collection<Feature>();
             ShapeFileFeatureLayer shapeFileLayer = (ShapeFileFeatureLayer)((LayerOverlay)Map1.CustomOverlays["StaticOverLay"]).Layers["ShapeLayer"];
             for (int i = 0; i < dtSQL.Rows.Count; i++)
             {
@@ -171,11 +171,11 @@ namespace SampleWebApp
 
                 if (results != null)
                 {
-                    featureIDs.Add(results.First(result => result.ColumnValues["Village_Na"] == "Gurholi"));
+                    features.Add(results.First(result => result.ColumnValues["Village_Na"] == "Gurholi"));
                 }
             }
             e.FeaturesToDraw.Clear();
-            foreach (Feature feature in featureIDs)
+            foreach (Feature feature in features)
             {
                 e.FeaturesToDraw.Add(feature);
             }
